@@ -67,9 +67,9 @@ namespace BonkCoopNavigation
         {
             // Every arrow is hidden first, so only those placed in this frame show.
             foreach (TextMeshPro arrow in _arrows.Values) arrow.gameObject.SetActive(false);
-            if (!_on || !CoopBridge.Playing || !CoopBridge.TryAvatar(CoopBridge.MySlot, out GameObject? own, out _))
-                return;
+            if (!_on || !CoopBridge.Playing) return;
             byte mine = CoopBridge.MySlot;
+            if (!CoopBridge.TryAvatar(mine, out GameObject? own, out _)) return;
             Vector3 origin = own!.transform.position;
             Camera? camera = Camera.main;
             foreach (byte slot in CoopBridge.Roster)
