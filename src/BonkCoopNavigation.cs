@@ -165,11 +165,11 @@ namespace BonkCoopNavigation
             _root = Field(avatar, "Root", Instance);
             _label = Field(avatar, "Label", Instance);
             _placed = Field(avatar, "Placed", Instance);
-            MethodInfo mark = Type("Hud").GetProperty("Font", Static)?.GetGetMethod(true)
+            MethodInfo font = Type("Hud").GetProperty("Font", Static)?.GetGetMethod(true)
                 ?? throw new System.MissingMethodException("BonkCoop.Hud.Font is missing.");
             // Binds the Hud.Font getter once, so each later Font access is a direct delegate call
             // instead of reflection.
-            _font = mark.CreateDelegate<System.Func<TMP_FontAsset>>();
+            _font = font.CreateDelegate<System.Func<TMP_FontAsset>>();
 
             // Reads each value once so that a failed cast or lookup surfaces here, during setup,
             // and not on a later frame.
